@@ -19,7 +19,6 @@ namespace CalPrin.Tests
     {
         protected const string DbFile = @"C:\PakkunTool\PkCal.sqlite3";
         protected static readonly string Shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PkCal.sqlite3");
-        protected readonly string SrcPath;
         private readonly string _dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
         protected WorkFolder()
@@ -28,8 +27,8 @@ namespace CalPrin.Tests
             Environment.CurrentDirectory = _dir;
 
             // 配布DBがなければFileNotFoundException、そのFileNameがコピー元
-            SrcPath = Assert.Throws<FileNotFoundException>(() => Install()).FileName;
-            File.Copy(Shipped, SrcPath);
+            string _srcPath = Assert.Throws<FileNotFoundException>(() => Install()).FileName;
+            File.Copy(Shipped, _srcPath);
             Install();
         }
 
