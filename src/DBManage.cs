@@ -100,7 +100,7 @@ namespace CalPrin
             _sql = "";
             _sql = "INSERT into User values (" + _no + ", @name, @pass);";
 
-            ExecNoneQuery(_sql, new SQLiteParameter[]
+            retval = ExecNoneQuery(_sql, new SQLiteParameter[]
             {
                 new SQLiteParameter("@name", username ?? ""),
                 new SQLiteParameter("@pass", passwd ?? "")
@@ -208,9 +208,14 @@ namespace CalPrin
                 List<SQLiteParameter> _params = history_params(pdata);
                 _params.Add(new SQLiteParameter("@UserName", pdata.Plist.UserName ?? ""));
 
-                ExecNoneQuery(_sql, _params.ToArray());
-
-                MessageBox.Show("登録しました。", "新規");
+                if (ExecNoneQuery(_sql, _params.ToArray()))
+                {
+                    MessageBox.Show("登録しました。", "新規");
+                }
+                else
+                {
+                    _wkuserno = 0;
+                }
             }
             else
             {
@@ -239,12 +244,13 @@ namespace CalPrin
                     _sql += "J5C_1 = " + pdata.Plist.J5C_A + ", J5C_2 = " + pdata.Plist.J5C_R + ", J5C_3 = " + pdata.Plist.J5C_G + ", J5C_4 = " + pdata.Plist.J5C_B;
                     _sql += " Where DELflg = 0 AND UserID = " + _wkuserid + " and HisNo = " + pdata.Plist.HistNo + ";";
 
-                    ExecNoneQuery(_sql, history_params(pdata).ToArray());
-
-                    MessageBox.Show("更新しました。", "更新");
+                    if (ExecNoneQuery(_sql, history_params(pdata).ToArray()))
+                    {
+                        MessageBox.Show("更新しました。", "更新");
+                    }
                 }
             }
-            // 最終登録番号を返却
+            // 最終登録番号を返却（新規登録できなかった時は0）
             return _wkuserno;
         }
 
@@ -295,18 +301,20 @@ namespace CalPrin
         /// <summary>
         /// パラメータ付き登録更新削除用SQL実行
         /// </summary>
-        private void ExecNoneQuery(string sql, SQLiteParameter[] parameters)
+        private bool ExecNoneQuery(string sql, SQLiteParameter[] parameters)
         {
             SQLiteCommand _command = new SQLiteCommand(sql, dBcon);
             _command.Parameters.AddRange(parameters);
             try
             {
                 _command.ExecuteNonQuery();
+                return true;
             }
             catch (Exception e)
             {
                 System.Windows.Forms.MessageBox.Show("Exec NonQuery.\n" + e.Message,
                     "Error");
+                return false;
             }
             finally
             {

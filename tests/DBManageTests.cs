@@ -12,7 +12,7 @@ namespace CalPrin.Tests
         [Fact]
         public void user_enter_NumbersUsersByCount()
         {
-            _db.user_enter("yamada", "pass1");
+            Assert.True(_db.user_enter("yamada", "pass1"));
             _db.user_enter("suzuki", "pass2");
 
             Assert.Equal(1, _db.select_user("yamada"));
@@ -113,6 +113,18 @@ namespace CalPrin.Tests
 
             DataTable _tbl = Query("SELECT Days FROM PRN_HISTORY ORDER BY UserID, HisNo;");
             Assert.Equal(new[] { "14", "7", "7" }, new[] { _tbl.Rows[0][0], _tbl.Rows[1][0], _tbl.Rows[2][0] });
+        }
+
+        [Fact]
+        public void History_enter_ShowsNoSuccessWhenTheSaveFails()
+        {
+            Save(History(1, 0, "7"), "新規");
+            Save(History(1, 0, "14"), "新規");
+            _db.Delete_OneRec("CREATE UNIQUE INDEX OneEachDays ON PRN_HISTORY(Days);");
+
+            Assert.Equal(0, Save(History(1, 0, "7"), "Error"));
+            Assert.Equal(2, Save(History(1, 1, "14"), "Error"));
+            Assert.Equal(2, Query("SELECT * FROM PRN_HISTORY;").Rows.Count);
         }
     }
 
