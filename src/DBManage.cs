@@ -86,18 +86,14 @@ namespace CalPrin
 
             DBOpen(_workfile, _dbfile);
 
-            string _sql = "";
-            _sql = "SELECT COUNT(*) as cnt from User;";
+            string _sql = "SELECT COUNT(*) as cnt from User;";
 
             SQLiteDataAdapter _Adapter = ExecQueryAdapter(_sql);
             _Adapter.Fill(_wktbl1);  // 必要テーブル
 
-            int _cnt = _wktbl1.Rows.Count;
-
             int _no = int.Parse(_wktbl1.Rows[0]["cnt"].ToString());
             _no++;
 
-            _sql = "";
             _sql = "INSERT into User values (" + _no + ", @name, @pass);";
 
             retval = ExecNoneQuery(_sql, new SQLiteParameter[]
@@ -121,13 +117,10 @@ namespace CalPrin
 
             DBOpen(_workfile, _dbfile);
 
-            string _sql = "";
-            _sql = "SELECT COUNT(*) as cnt from P_Info;";
+            string _sql = "SELECT COUNT(*) as cnt from P_Info;";
 
             SQLiteDataAdapter _Adapter = ExecQueryAdapter(_sql);
             _Adapter.Fill(_wktbl1);  // 必要テーブル
-
-            int _cnt = _wktbl1.Rows.Count;
 
             SQLiteParameter[] _params = new SQLiteParameter[]
             {
@@ -142,14 +135,12 @@ namespace CalPrin
 
             if (int.Parse(_wktbl1.Rows[0]["cnt"].ToString()) == 0)
             {
-                _sql = "";
                 _sql = "INSERT into P_Info values (@pharma1, @pharma2, @addr1, @addr2, @tel, @fax, @phamacist);";
 
                 ExecNoneQuery(_sql, _params);
             }
             else
             {
-                _sql = "";
                 _sql = "UPDATE P_Info SET Name = @pharma1, Name2 = @pharma2, Addr1 = @addr1, Addr2 = @addr2, TEL = @tel, FAX = @fax, Pharmacist = @phamacist;";
 
                 ExecNoneQuery(_sql, _params);
@@ -174,11 +165,7 @@ namespace CalPrin
                 SQLiteDataAdapter _Adapter = ExecQueryAdapter(_sql);
                 _Adapter.Fill(_wktbl1);  // 必要テーブル
 
-                string _wkno = "";
-
-                int _historycnt = _wktbl1.Rows.Count;
-
-                _wkno = _wktbl1.Rows[0]["Hisno"].ToString();
+                string _wkno = _wktbl1.Rows[0]["Hisno"].ToString();
 
                 if (_wkno != "")
                 {
@@ -190,7 +177,6 @@ namespace CalPrin
                     _wkuserno = 1;
                 }
 
-                _sql = "";
                 _sql = "INSERT into PRN_HISTORY values (";
                 _sql += pdata.Plist.UserID + "," + _wkuserno.ToString() + ", @UserName, ";
                 _sql += "@PrintName, @JitenPtn, @JikiPtn, ";
@@ -229,7 +215,6 @@ namespace CalPrin
                 {
                     _wkuserno = int.Parse(_wktbl1.Rows[0]["Hisno"].ToString());
 
-                    _sql = "";
                     _sql = "UPDATE PRN_HISTORY set P_Name = @PrintName, P_JITEN = @JitenPtn, ";
                     _sql += "P_JIKI = @JikiPtn, ";
                     _sql += "Hospital = @Hospital_Name, Dept = @Hospital_Dept, DrName = @Hospital_DrName, ";
@@ -371,7 +356,7 @@ namespace CalPrin
             SQLiteCommand _command = new SQLiteCommand(sql, _con);
             try
             {
-                _ = _command.ExecuteNonQuery();
+                _command.ExecuteNonQuery();
             }
             catch (SQLiteException)
             {
@@ -402,7 +387,7 @@ namespace CalPrin
             SQLiteCommand _command = new SQLiteCommand("Delete from " + TBLname + ";", _con);
             try
             {
-                _ = _command.ExecuteNonQuery();
+                _command.ExecuteNonQuery();
             }
             catch (SQLiteException)
             {
