@@ -154,7 +154,7 @@ namespace CalPrin
 
             string _sql = "";
             int _wkuserid = pdata.Plist.UserID;
-            int _wkuserno = 0;
+            int _wkhisno = 0;
 
             DBOpen(_workfile, _dbfile);
 
@@ -169,16 +169,16 @@ namespace CalPrin
 
                 if (_wkno != "")
                 {
-                    _wkuserno = int.Parse(_wkno);
-                    _wkuserno++;
+                    _wkhisno = int.Parse(_wkno);
+                    _wkhisno++;
                 }
                 else
                 {
-                    _wkuserno = 1;
+                    _wkhisno = 1;
                 }
 
                 _sql = "INSERT into PRN_HISTORY values (";
-                _sql += pdata.Plist.UserID + "," + _wkuserno.ToString() + ", @UserName, ";
+                _sql += pdata.Plist.UserID + "," + _wkhisno.ToString() + ", @UserName, ";
                 _sql += "@PrintName, @JitenPtn, @JikiPtn, ";
                 _sql += "@Hospital_Name, @Hospital_Dept, @Hospital_DrName, ";
                 _sql += "@PrintFromDate, @CntOfDay, @ShohoDays,";
@@ -200,7 +200,7 @@ namespace CalPrin
                 }
                 else
                 {
-                    _wkuserno = 0;
+                    _wkhisno = 0;
                 }
             }
             else
@@ -213,7 +213,7 @@ namespace CalPrin
 
                 if (_wktbl1.Rows.Count == 1)
                 {
-                    _wkuserno = int.Parse(_wktbl1.Rows[0]["Hisno"].ToString());
+                    _wkhisno = int.Parse(_wktbl1.Rows[0]["Hisno"].ToString());
 
                     _sql = "UPDATE PRN_HISTORY set P_Name = @PrintName, P_JITEN = @JitenPtn, ";
                     _sql += "P_JIKI = @JikiPtn, ";
@@ -236,7 +236,7 @@ namespace CalPrin
                 }
             }
             // 最終登録番号を返却（新規登録できなかった時は0）
-            return _wkuserno;
+            return _wkhisno;
         }
 
         /// <summary>
