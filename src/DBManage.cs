@@ -80,11 +80,11 @@ namespace CalPrin
         public bool user_enter(string username, string passwd)
         {
             bool retval = false;
-            string _workfile = @"C:\PakkunTool";
+            string _workfolder = @"C:\PakkunTool";
             string _dbfile = "PkCal.sqlite3";
             DataTable _wktbl1 = new DataTable("wktbl");
 
-            DBOpen(_workfile, _dbfile);
+            DBOpen(_workfolder, _dbfile);
 
             string _sql = "SELECT COUNT(*) as cnt from User;";
 
@@ -111,11 +111,11 @@ namespace CalPrin
         /// </summary>
         public void pharma_enter(string pharma1, string pharma2, string addr1, string addr2, string tel, string fax, string phamacist)
         {
-            string _workfile = @"C:\PakkunTool";
+            string _workfolder = @"C:\PakkunTool";
             string _dbfile = "PkCal.sqlite3";
             DataTable _wktbl1 = new DataTable("wktbl");
 
-            DBOpen(_workfile, _dbfile);
+            DBOpen(_workfolder, _dbfile);
 
             string _sql = "SELECT COUNT(*) as cnt from P_Info;";
 
@@ -148,7 +148,7 @@ namespace CalPrin
         }
         public int History_enter(CommonData pdata)
         {
-            string _workfile = @"C:\PakkunTool";
+            string _workfolder = @"C:\PakkunTool";
             string _dbfile = "PkCal.sqlite3";
             DataTable _wktbl1 = new DataTable("wktbl");
 
@@ -156,7 +156,7 @@ namespace CalPrin
             int _wkuserid = pdata.Plist.UserID;
             int _wkhisno = 0;
 
-            DBOpen(_workfile, _dbfile);
+            DBOpen(_workfolder, _dbfile);
 
             if (pdata.Plist.HistNo == 0)
             {
